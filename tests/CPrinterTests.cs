@@ -51,8 +51,9 @@ namespace DosPrintingNet.Tests
         {
             printer.Copies = copies;
             printer.Print(Text, "Laser");
-            Assert.Equal(jobs, Jobs().Length);
-            Assert.All(Jobs(), job => Assert.Equal(Encoding.ASCII.GetBytes(Text), File.ReadAllBytes(job)));
+            var spooled = Jobs();
+            Assert.Equal(jobs, spooled.Length);
+            Assert.All(spooled, job => Assert.Equal(Encoding.ASCII.GetBytes(Text), File.ReadAllBytes(job)));
         }
 
         [Fact]
