@@ -123,6 +123,9 @@ namespace DosPrintingNet
         [System.Runtime.InteropServices.DllImport("winspool.Drv", EntryPoint = "WritePrinter", SetLastError = true, ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
         public static extern bool WritePrinter(IntPtr hPrinter, string pBytes, int dwCount, ref int dwWritten);
 
+        [System.Runtime.InteropServices.DllImport("winspool.Drv", EntryPoint = "WritePrinter", SetLastError = true, ExactSpelling = true, CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
+        public static extern bool WritePrinter(IntPtr hPrinter, byte[] pBytes, int dwCount, ref int dwWritten);
+
         [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
         public class DOCINFOA
         {
@@ -241,19 +244,19 @@ namespace DosPrintingNet
         private bool WriteData2Printer(string p_data, long p_hPrinter)
         {
             var pInPrinter = (IntPtr)p_hPrinter;
-            string pIPData = p_data;
-            // The count is the number of characters. The string is marshalled as ANSI, so this
-            // matches the byte count only when each character becomes one byte.
-            int IWritesCount = Microsoft.VisualBasic.Strings.Len(p_data);
+            // The text is converted to the system code page here, and the count is its number of
+            // bytes, which may exceed the number of characters.
+            byte[] pIPData = System.Text.Encoding.Default.GetBytes(p_data ?? "");
+            int IWritesCount = pIPData.Length;
             long WriteDataMod = 0;
             // dwWritten is filled in by WritePrinter; starting it at 0 keeps a failed call from
             // looking like a write that succeeded.
             int intWritten = checked((int)WriteDataMod);
             WritePrinter(pInPrinter, pIPData, IWritesCount, ref intWritten);
             WriteDataMod = intWritten;
-            // A short write, where fewer characters were accepted than sent, reports failure. The
+            // A short write, where fewer bytes were accepted than sent, reports failure. The
             // caller decides whether to retry or abandon the job.
-            if (WriteDataMod != Microsoft.VisualBasic.Strings.Len(p_data))
+            if (WriteDataMod != IWritesCount)
                 return false;
             else
                 return true;
@@ -269,8 +272,8 @@ namespace DosPrintingNet
             long PrintDataMod = -(StartDocPrinter(p_hPrinter, 1, p_docInfo) ? 1L : 0L);
             StartPagePrinter(p_hPrinter);
             var pInPrinter = p_hPrinter;
-            string pIPData = p_data;
-            int IWritesCount = Microsoft.VisualBasic.Strings.Len(p_data);
+            byte[] pIPData = System.Text.Encoding.Default.GetBytes(p_data ?? "");
+            int IWritesCount = pIPData.Length;
             long PrintDataMod1 = 0;
             int intWritten = checked((int)PrintDataMod1);
             WritePrinter(pInPrinter, pIPData, IWritesCount, ref intWritten);

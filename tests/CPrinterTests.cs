@@ -34,14 +34,16 @@ namespace DosPrintingNet.Tests
             return Directory.GetFiles(spool, "*", SearchOption.AllDirectories);
         }
 
-        [Fact]
-        public void Print_SpoolsOneJobHoldingTheTextUnderDocName()
+        [Theory]
+        [InlineData(Text)]
+        [InlineData("Gr\u00fc\u00dfe 10.00\r\n")]
+        public void Print_SpoolsOneJobHoldingTheTextUnderDocName(string text)
         {
             printer.DocName = "Invoice";
-            printer.Print(Text, "Laser");
+            printer.Print(text, "Laser");
             var job = Assert.Single(Jobs());
             Assert.Equal(Path.Combine(spool, "Laser", "0001-Invoice"), job);
-            Assert.Equal(Encoding.ASCII.GetBytes(Text), File.ReadAllBytes(job));
+            Assert.Equal(Encoding.Default.GetBytes(text), File.ReadAllBytes(job));
         }
 
         [Theory]
