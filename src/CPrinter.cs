@@ -288,15 +288,11 @@ namespace DosPrintingNet
         /// </summary>
         public void Print(string p_data, string p_printerName)
         {
-            var p_printerName2 = p_printerName;
-            long prnt = 0L;
-            IntPtr prnt2 = (IntPtr)prnt;
-            var ret = OpenPrinter(p_printerName2, ref prnt2, IntPtr.Zero);
-            prnt = (long)prnt2;
-            var PrintMod = -(ret ? 1L : 0L);
+            IntPtr hPrinter = IntPtr.Zero;
+            var ret = OpenPrinter(p_printerName, ref hPrinter, IntPtr.Zero);
             // The message box is the only signal of a failed open; no event is raised and nothing
             // is thrown.
-            if (PrintMod == 0L)
+            if (!ret)
                 Microsoft.VisualBasic.Interaction.MsgBox("Could not connect to printer.", Microsoft.VisualBasic.MsgBoxStyle.OkOnly, null);
             else
             {
@@ -311,10 +307,9 @@ namespace DosPrintingNet
                 {
                     // For example, Copies = 3 submits three jobs with a one-second pause after
                     // each, about three seconds in all.
-                    int j = Copies;
-                    for (int i = 1; i <= j; i = checked(i + 1))
+                    for (int i = 1; i <= Copies; i++)
                     {
-                        PrintData(p_data, (IntPtr)prnt, di);
+                        PrintData(p_data, hPrinter, di);
                         // The pause also follows the last copy, so Print blocks the calling thread
                         // for one second per copy.
                         System.Threading.Thread.Sleep(1000);
@@ -322,11 +317,11 @@ namespace DosPrintingNet
                 }
                 else
                 {
-                    PrintData(p_data, (IntPtr)prnt, di);
+                    PrintData(p_data, hPrinter, di);
                 }
                 // This is reached only when the open succeeded, so a handle of 0 is never passed
                 // to ClosePrinter.
-                ClosePrinter((IntPtr)prnt);
+                ClosePrinter(hPrinter);
             }
         }
     }
