@@ -217,8 +217,7 @@ namespace DosPrintingNet
             // The result follows the same convention: -1 when the spooler accepted the document, 0
             // when it refused it. Level 1 means the DOCINFOA layout with name, output file and
             // data type.
-            long StartDocMod = -(StartDocPrinter((IntPtr)p_hPrinter, 1, di) ? 1L : 0L);
-            return StartDocMod;
+            return StartDocPrinter((IntPtr)p_hPrinter, 1, di) ? -1L : 0L;
         }
 
         private void StartPage(long p_hPrinter)
@@ -243,20 +242,18 @@ namespace DosPrintingNet
 
         private bool WriteData2Printer(string p_data, long p_hPrinter)
         {
-            var pInPrinter = (IntPtr)p_hPrinter;
             // The text is converted to the system code page here, and the count is its number of
             // bytes, which may exceed the number of characters.
-            byte[] pIPData = System.Text.Encoding.Default.GetBytes(p_data ?? "");
-            int IWritesCount = pIPData.Length;
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(p_data ?? "");
             long WriteDataMod = 0;
             // dwWritten is filled in by WritePrinter; starting it at 0 keeps a failed call from
             // looking like a write that succeeded.
             int intWritten = checked((int)WriteDataMod);
-            WritePrinter(pInPrinter, pIPData, IWritesCount, ref intWritten);
+            WritePrinter((IntPtr)p_hPrinter, bytes, bytes.Length, ref intWritten);
             WriteDataMod = intWritten;
             // A short write, where fewer bytes were accepted than sent, reports failure. The
             // caller decides whether to retry or abandon the job.
-            if (WriteDataMod != IWritesCount)
+            if (WriteDataMod != bytes.Length)
                 return false;
             else
                 return true;
@@ -269,15 +266,11 @@ namespace DosPrintingNet
         /// </summary>
         private void PrintData(string p_data, IntPtr p_hPrinter, DOCINFOA p_docInfo)
         {
-            long PrintDataMod = -(StartDocPrinter(p_hPrinter, 1, p_docInfo) ? 1L : 0L);
+            StartDocPrinter(p_hPrinter, 1, p_docInfo);
             StartPagePrinter(p_hPrinter);
-            var pInPrinter = p_hPrinter;
-            byte[] pIPData = System.Text.Encoding.Default.GetBytes(p_data ?? "");
-            int IWritesCount = pIPData.Length;
-            long PrintDataMod1 = 0;
-            int intWritten = checked((int)PrintDataMod1);
-            WritePrinter(pInPrinter, pIPData, IWritesCount, ref intWritten);
-            PrintDataMod1 = intWritten;
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(p_data ?? "");
+            int intWritten = 0;
+            WritePrinter(p_hPrinter, bytes, bytes.Length, ref intWritten);
             EndPagePrinter(p_hPrinter);
             EndDocPrinter(p_hPrinter);
         }
